@@ -1091,8 +1091,9 @@ namespace astorino_lib
         /// <returns>Returns 0 if the connection was successfully made, otherwise it returns a value associated with a Hexadecimal error code.</returns>
         public byte Connect(string path)
         {
-            // Check if the path contains "COM", which indicates it's a USB port name
-            if (path.Contains("COM") || path.Contains("com"))
+            // A path that contains "COM" (Windows) or starts with "/dev/" (Linux and macOS, as findUSB
+            // returns it) is a USB port name
+            if (path.Contains("COM") || path.Contains("com") || path.StartsWith("/dev/"))
             {
                 // Attempt to connect via USB and return the result
                 return ConnectUSB(path);
