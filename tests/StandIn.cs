@@ -31,6 +31,7 @@ namespace Tests
         /// </summary>
         public static astorino Ready()
         {
+            // Touching Robot starts the stand-in on first use.
             Robot.ToString();
             astorino robot = new astorino();
             Assert.Equal(0, robot.Connect("127.0.0.1"));
