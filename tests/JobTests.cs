@@ -24,6 +24,16 @@ namespace Tests
             Assert.Equal(expected, jt.Values);
         }
 
+        /// <summary>
+        /// p with its third value raised by dz, where the APPRO forms end.
+        /// </summary>
+        private static double[] Raised(double[] p, double dz)
+        {
+            double[] raised = (double[])p.Clone();
+            raised[2] += dz;
+            return raised;
+        }
+
         [Fact]
         public async Task Job01_findEthernet_finds_the_robot_by_its_mDNS_name()
         {
@@ -340,13 +350,13 @@ namespace Tests
             Assert.Equal(0, robot.CMOVE(0, 1, 2, 10, 10, 10));
             AssertAt(robot, B);
             Assert.Equal(0, robot.JAPPRO(1, 1, 10, 10, 10, 25.5));
-            AssertAt(robot, new[] { A[0], A[1], A[2] + 25.5, A[3], A[4], A[5], A[6] });
+            AssertAt(robot, Raised(A, 25.5));
             Assert.Equal(0, robot.LAPPRO(0, 2, 10, 10, 10, -4.75));
-            AssertAt(robot, new[] { B[0], B[1], B[2] - 4.75, B[3], B[4], B[5], B[6] });
+            AssertAt(robot, Raised(B, -4.75));
             Assert.Equal(0, robot.JAPPRO(0, 10, 10, 10, B, 10));
-            AssertAt(robot, new[] { B[0], B[1], B[2] + 10, B[3], B[4], B[5], B[6] });
+            AssertAt(robot, Raised(B, 10));
             Assert.Equal(0, robot.LAPPRO(0, 10, 10, 10, A, -2.5));
-            AssertAt(robot, new[] { A[0], A[1], A[2] - 2.5, A[3], A[4], A[5], A[6] });
+            AssertAt(robot, Raised(A, -2.5));
         }
 
         [Fact]
@@ -370,13 +380,13 @@ namespace Tests
             Assert.Equal(0, await robot.CMOVEAsync(0, 4, 5, 10, 10, 10));
             AssertAt(robot, B);
             Assert.Equal(0, await robot.JAPPROAsync(0, 4, 10, 10, 10, 25.5));
-            AssertAt(robot, new[] { A[0], A[1], A[2] + 25.5, A[3], A[4], A[5], A[6] });
+            AssertAt(robot, Raised(A, 25.5));
             Assert.Equal(0, await robot.LAPPROAsync(0, 5, 10, 10, 10, -4.75));
-            AssertAt(robot, new[] { B[0], B[1], B[2] - 4.75, B[3], B[4], B[5], B[6] });
+            AssertAt(robot, Raised(B, -4.75));
             Assert.Equal(0, await robot.JAPPROAsync(0, 10, 10, 10, B, 10));
-            AssertAt(robot, new[] { B[0], B[1], B[2] + 10, B[3], B[4], B[5], B[6] });
+            AssertAt(robot, Raised(B, 10));
             Assert.Equal(0, await robot.LAPPROAsync(0, 10, 10, 10, A, -2.5));
-            AssertAt(robot, new[] { A[0], A[1], A[2] - 2.5, A[3], A[4], A[5], A[6] });
+            AssertAt(robot, Raised(A, -2.5));
         }
 
         [Fact]
@@ -389,7 +399,7 @@ namespace Tests
             AssertAt(robot, new[] { A[0] + 1.5, A[1] - 2, A[2] + 0.25, A[3], A[4], A[5] - 10, A[6] });
             Assert.Equal(0, robot.setRTC_OffsetData(0, 0, 5, 0, 0, 0));
             Assert.Equal(0, await robot.RTC_moveAsync(0, 100, B));
-            AssertAt(robot, new[] { B[0], B[1], B[2] + 5, B[3], B[4], B[5], B[6] });
+            AssertAt(robot, Raised(B, 5));
             Assert.Equal(0, robot.RTC_OFF());
             Assert.Equal(RobotStandIn.Robot.RtcOff, robot.RTC_move(0, 100, A));
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using astorino_lib;
 using Xunit;
 using static Tests.StandIn;
@@ -31,7 +32,7 @@ namespace Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task A_short_array_gives_0x22()
+        public async Task A_short_array_gives_0x22()
         {
             astorino robot = new astorino();
             Assert.Equal(0x22, robot.JMOVE(0, 10, 10, 10, Five));

@@ -178,7 +178,8 @@ namespace RobotStandIn
                 return null;
             List<byte> frame = new List<byte> { 0x01, 0x02, (byte)cmd };
             int b;
-            if (cmd == 0x43 || cmd == 0x44 || cmd == 0x4B)
+            bool text = cmd == 0x43 || cmd == 0x44 || cmd == 0x4B;
+            if (text)
             {
                 // Text ends with ETX 0x03, then the checksum.
                 do
@@ -189,7 +190,7 @@ namespace RobotStandIn
                 }
                 while (b != 0x03);
             }
-            int length = cmd == 0x43 || cmd == 0x44 || cmd == 0x4B ? frame.Count + 1 : FrameLength((byte)cmd);
+            int length = text ? frame.Count + 1 : FrameLength((byte)cmd);
             while (true)
             {
                 while (frame.Count < length)
