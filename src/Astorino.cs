@@ -196,6 +196,10 @@ namespace astorino_lib
                 int frameLength = endIndex - startIndex;
                 byte[] frame = new byte[frameLength];
                 Buffer.BlockCopy(_buffer, startIndex, frame, 0, frameLength);
+                // With no next start marker the frame may still be arriving: it is whole only once
+                // its last byte is the checksum of the bytes before it.
+                if (endIndex == _bufferIndex && (frameLength < 4 || frame[frameLength - 1] != (byte)getCRC(frame, (byte)(frameLength - 1))))
+                    return null;
                 //Consume the buffer up to the endIndex
                 _bufferIndex -= endIndex;
                 Buffer.BlockCopy(_buffer, endIndex, _buffer, 0, _bufferIndex);
@@ -896,8 +900,12 @@ namespace astorino_lib
                     {
                         // Found a direct match for the Teensy; this assumes it's directly accessible
 
-                        // Now search for tty devices under this path
-                        var ttyDevs = Directory.GetFiles(dir, "tty*");
+                        // Now search for tty devices under this path. Each is a folder in an
+                        // interface folder's tty folder, such as 1-1/1-1:1.0/tty/ttyACM0.
+                        var ttyDevs = new List<string>();
+                        foreach (var interfaceDir in Directory.GetDirectories(dir, "*:*"))
+                            if (Directory.Exists(Path.Combine(interfaceDir, "tty")))
+                                ttyDevs.AddRange(Directory.GetDirectories(Path.Combine(interfaceDir, "tty")));
                         foreach (var ttyPath in ttyDevs)
                         {
                             // Maps a tty entry found under the sysfs device folder to its /dev
@@ -1136,9 +1144,10 @@ namespace astorino_lib
                 // Send command to the server
                 if (sendCommand(0x25) == 0)
                 {
-                    // If the serial port is open, close it
+                    // If the serial port is open, close it, and close the TCP link too
                     if (COM.IsOpen)
                         COM.Close();
+                    Client?.Close();
                     return 0; // Return 0 if the command execution is successful
                 }
                 return errorCode; // Return error code if the command execution fails
@@ -2097,7 +2106,7 @@ namespace astorino_lib
                 }
                 return new TransformationPoints((byte)errorCode);
             }
-            return new TransformationPoints((byte)errorCode);
+            return new TransformationPoints(0xFF);
         }
         public JointPoints readJointPointsData()
         {
@@ -2126,7 +2135,7 @@ namespace astorino_lib
                 }
                 return new JointPoints((byte)errorCode);
             }
-            return new JointPoints((byte)errorCode);
+            return new JointPoints(0xFF);
         }
         /// <summary>
         /// Tools 1 to 3 each have their own command byte. Other indexes return 0x08 without
@@ -2306,8 +2315,11 @@ namespace astorino_lib
             byte error = 0;
             if (COM.IsOpen || Client.Connected)
             {
-                // Has no range check on point. An index outside 0 to 99 throws when indexing
-                // transPoints.
+                // Points 0 to 99 match the 100-row tables, as in saveCurrentJointsAsPoint.
+                if (point < 0)
+                    return 0x08;
+                if (point > 99)
+                    return 0x02;
                 retVal result = Pose();
                 if (result.ReturnCode == 0)
                 {
@@ -2412,7 +2424,7 @@ namespace astorino_lib
                 }
                 return new retVal(0xFE);
             }
-            return new retVal(errorCode);
+            return new retVal(0xFF);
         }
         public retVal mainProgram()
         {
@@ -2513,7 +2525,7 @@ namespace astorino_lib
                 // Reached on a checksum failure. errorCode was set to 1 by ValidateResponse.
                 return new retVal(errorCode);
             }
-            return new retVal(errorCode);
+            return new retVal(0xFF);
         }
         public retVal readTransformationPoint(int index)
         {
@@ -2546,7 +2558,7 @@ namespace astorino_lib
                     return new retVal(0xFE);
                 return new retVal(errorCode);
             }
-            return new retVal(errorCode);
+            return new retVal(0xFF);
         }
         public retVal readJointPoint(int index)
         {
@@ -2578,7 +2590,7 @@ namespace astorino_lib
                     return new retVal(0xFE);
                 return new retVal(errorCode);
             }
-            return new retVal(errorCode);
+            return new retVal(0xFF);
         }
 
         /// <summary>

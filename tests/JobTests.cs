@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using astorino_lib;
 using Xunit;
@@ -44,12 +45,10 @@ namespace Tests
         [Fact]
         public void Job02_findUSB_returns_the_dev_path_of_the_matching_device()
         {
-            Directory.CreateDirectory("/sys/bus/usb/devices/1-1");
+            Directory.CreateDirectory("/sys/bus/usb/devices/1-1/1-1:1.0/tty/ttyACM0");
             File.WriteAllText("/sys/bus/usb/devices/1-1/idProduct", "0478\n");
-            File.WriteAllText("/sys/bus/usb/devices/1-1/ttyACM0", "");
-            Directory.CreateDirectory("/sys/bus/usb/devices/1-2");
+            Directory.CreateDirectory("/sys/bus/usb/devices/1-2/1-2:1.0/tty/ttyACM1");
             File.WriteAllText("/sys/bus/usb/devices/1-2/idProduct", "0483\n");
-            File.WriteAllText("/sys/bus/usb/devices/1-2/ttyACM1", "");
             Assert.Equal(new[] { "/dev/ttyACM0" }, new astorino().findUSB());
         }
 
@@ -77,6 +76,30 @@ namespace Tests
             finally
             {
                 socat.Kill();
+            }
+
+            // A robot whose ACK arrives in two pieces
+            using Process pair = Socat("/tmp/robot-slow", "pty,link=/tmp/robot-slow,raw,echo=0 pty,link=/tmp/robot-slow-end,raw,echo=0");
+            try
+            {
+                using FileStream end = new FileStream("/tmp/robot-slow-end", FileMode.Open, FileAccess.ReadWrite);
+                Thread answer = new Thread(() =>
+                {
+                    end.ReadExactly(new byte[4]);
+                    end.Write(new byte[] { 0x01, 0x02, 0x06 });
+                    end.Flush();
+                    Thread.Sleep(100);
+                    end.Write(new byte[] { 0x09 });
+                    end.Flush();
+                });
+                answer.Start();
+                byte result = new astorino().ConnectViaUART("/tmp/robot-slow");
+                answer.Join();
+                Assert.Equal(0, result);
+            }
+            finally
+            {
+                pair.Kill();
             }
         }
 
