@@ -1115,9 +1115,16 @@ namespace astorino_lib
 
                 // Create a new TCP client and connect to the specified IP address at port 23
                 Client = new TcpClient();
-                // Fixed TCP port 23. Connect throws on refusal or an unreachable host instead of
-                // returning a code.
-                Client.Connect(IPAddress.Parse(path), 23);
+                // Fixed TCP port 23. A refusal or an unreachable host returns 0xFF, as a port that
+                // will not open does for USB.
+                try
+                {
+                    Client.Connect(IPAddress.Parse(path), 23);
+                }
+                catch
+                {
+                    return 0xFF;
+                }
 
                 // Get the network stream associated with the client
                 netStream = Client.GetStream();
