@@ -30,11 +30,11 @@ namespace astorino_lib
         private double[] Tool2 = new double[6];
         private double[] Tool3 = new double[6];
 
-        private int errCode;
-        private string mP = "";
-        private string sP = "";
-        private string frmV;
-        private string sn = "";
+        private int robotErrorCode;
+        private string mainProgramName = "";
+        private string selectedProgramName = "";
+        private string firmwareVersionText;
+        private string serialNumberText = "";
 
         // Define the return parameters
         private double[] pose = new double[7];
@@ -48,7 +48,7 @@ namespace astorino_lib
         private double[] euler = new double[3];
         private double[] accData = new double[3];
 
-        private int rS;
+        private int monitorSpeed;
 
         private byte errorCode;
         private byte cpu_temp;
@@ -314,10 +314,10 @@ namespace astorino_lib
                     }
                     break;
                 case 0x2A:
-                    sn = ExtractString(buffer, 3);
+                    serialNumberText = ExtractString(buffer, 3);
                     break;
                 case 0x38:
-                    frmV = ExtractString(buffer, 3);
+                    firmwareVersionText = ExtractString(buffer, 3);
                     break;
                 case 0x46:
                     // Handle multiple call. If this value is already in the list, do not re-add it.
@@ -326,10 +326,10 @@ namespace astorino_lib
                         programsName.Add(prg);
                     break;
                 case 0x47:
-                    mP = ExtractString(buffer, 3);
+                    mainProgramName = ExtractString(buffer, 3);
                     break;
                 case 0x57:
-                    sP = ExtractString(buffer, 3);
+                    selectedProgramName = ExtractString(buffer, 3);
                     break;
                 // Byte 3 is the point index, used directly as the row. An index above 99 would
                 // fall outside the 100-row table.
@@ -390,7 +390,7 @@ namespace astorino_lib
                     }
                     break;
                 case 0x5E:
-                    rS = buffer[3];
+                    monitorSpeed = buffer[3];
                     break;
                 case 0x54:
                     for (i = 0; i < 7; i++)
@@ -466,7 +466,7 @@ namespace astorino_lib
                     jointPoints[buffer[3], 7] = 1;
                     break;
                 case 0x62:
-                    errCode = buffer[3];
+                    robotErrorCode = buffer[3];
                     break;
                 case 0x66:
                     for (i = 0; i < 7; i++)
@@ -539,7 +539,7 @@ namespace astorino_lib
                 return false;
 
             byte[] start = { 0x01, 0x02, cmd };
-            byte[] start2 = { index };
+            byte[] indexBytes = { index };
             byte[] arrayByte = new byte[values.Length * 4];
 
             for (int k = 0; k < values.Length; k++)
@@ -554,13 +554,13 @@ namespace astorino_lib
             }
 
             // Calculate the total length before CRC
-            int totalLength = start.Length + start2.Length + arrayByte.Length;
+            int totalLength = start.Length + indexBytes.Length + arrayByte.Length;
             byte[] data = new byte[totalLength + 1];
 
             // Copy the data into the buffer
             Buffer.BlockCopy(start, 0, data, 0, start.Length);
-            Buffer.BlockCopy(start2, 0, data, start.Length, start2.Length);
-            Buffer.BlockCopy(arrayByte, 0, data, start.Length + start2.Length, arrayByte.Length);
+            Buffer.BlockCopy(indexBytes, 0, data, start.Length, indexBytes.Length);
+            Buffer.BlockCopy(arrayByte, 0, data, start.Length + indexBytes.Length, arrayByte.Length);
 
             // Calculate CRC, excluding the last byte where CRC will be placed
             byte crc = (byte)getCRC(data, (byte)totalLength);
@@ -992,11 +992,11 @@ namespace astorino_lib
         {
             // On Windows the id must contain this text. The double backslash is a C# escape for a
             // single backslash in the device id.
-            string[] teensyDevIDs = FindTeensyPorts("USB\\VID_16C0&PID_048");
+            string[] teensyPorts = FindTeensyPorts("USB\\VID_16C0&PID_048");
             List<string> list = new List<string>();
-            list.AddRange(teensyDevIDs);
+            list.AddRange(teensyPorts);
 
-            if (teensyDevIDs.Length == 0)    // Check if there are any available ports
+            if (teensyPorts.Length == 0)    // Check if there are any available ports
                 return null;            // Return null if no ports are found
             return list;                // Return the list of ports on success
         }
@@ -2048,13 +2048,13 @@ namespace astorino_lib
         public retVal readMonitorSpeed()
         {
             if (sendCommand(0x5E) == 0)
-                return new retVal(rS, 0);
+                return new retVal(monitorSpeed, 0);
             return new retVal(errorCode);
         }
         public retVal readErrorCode()
         {
             if (sendCommand(0x62) == 0)
-                return new retVal(errCode, 0);
+                return new retVal(robotErrorCode, 0);
             return new retVal(errorCode);
         }
 
@@ -2062,7 +2062,7 @@ namespace astorino_lib
         {
             if (sendCommand(0x2A) == 0)
             {
-                return new retVal(sn, 0);
+                return new retVal(serialNumberText, 0);
             }
             return new retVal(errorCode);
         }
@@ -2070,7 +2070,7 @@ namespace astorino_lib
         {
             if (sendCommand(0x38) == 0)
             {
-                return new retVal(frmV, 0);
+                return new retVal(firmwareVersionText, 0);
             }
             return new retVal(errorCode);
         }
@@ -2199,7 +2199,7 @@ namespace astorino_lib
             byte error = 0;
             if (COM.IsOpen || Client.Connected)
             {
-                // Only the low byte of speed is sent, but the full int is cached in rS.
+                // Only the low byte of speed is sent, but the full int is cached in monitorSpeed.
                 byte[] frame = { 0x01, 0x02, 0x39, (byte)speed, 0x00 };
                 frame[4] = (byte)getCRC(frame, 4);
                 if (sendData(frame))
@@ -2210,7 +2210,7 @@ namespace astorino_lib
                     {
                         if (DecodeResponse(buffer) < 0)
                             return errorCode;
-                        rS = speed;
+                        monitorSpeed = speed;
                         return error;
                     }
                     return error;
@@ -2436,13 +2436,13 @@ namespace astorino_lib
         public retVal mainProgram()
         {
             if (sendCommand(0x47) == 0)
-                return new retVal(mP, 0);
+                return new retVal(mainProgramName, 0);
             return new retVal(errorCode);
         }
         public retVal selectedProgram()
         {
             if (sendCommand(0x57) == 0)
-                return new retVal(sP, 0);
+                return new retVal(selectedProgramName, 0);
             return new retVal(errorCode); 
         }
         /// <summary>
