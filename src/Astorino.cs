@@ -7,9 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Collections.Concurrent;
 using Zeroconf;
-using static astorino_lib.astorino;
 
 namespace astorino_lib
 {
@@ -145,13 +143,11 @@ namespace astorino_lib
         private byte getCRC(byte[] buffer, byte size)
         {
             UInt16 c = 0;
-            UInt16 crc = 0;
             for (byte index = 0; index < size; index++)
                 c += buffer[index];
             // Keeping only the low byte makes the sum wrap. For example, 0x01 + 0x02 + 0xCC + 0x20
             // = 0xEF, and 0x80 + 0x90 = 0x110 becomes 0x10.
-            crc = (UInt16)(c & 0xff);
-            return (byte)crc;
+            return (byte)(c & 0xff);
         }
         // Helper method to extract a string from the byte array
         static string ExtractString(byte[] byteArray, int startIndex)
@@ -198,7 +194,7 @@ namespace astorino_lib
                 Buffer.BlockCopy(_buffer, startIndex, frame, 0, frameLength);
                 // With no next start marker the frame may still be arriving: it is whole only once
                 // its last byte is the checksum of the bytes before it.
-                if (endIndex == _bufferIndex && (frameLength < 4 || frame[frameLength - 1] != (byte)getCRC(frame, (byte)(frameLength - 1))))
+                if (endIndex == _bufferIndex && (frameLength < 4 || frame[frameLength - 1] != getCRC(frame, (byte)(frameLength - 1))))
                     return null;
                 //Consume the buffer up to the endIndex
                 _bufferIndex -= endIndex;
@@ -239,7 +235,7 @@ namespace astorino_lib
             // The last byte of every received frame is treated as the checksum over all bytes
             // before it. A frame of length 0 would index -1 here.
             byte receivedCRC = buffer[buffer.Length - 1];
-            byte calculatedCRC = (byte)getCRC(buffer, (byte)(buffer.Length - 1));
+            byte calculatedCRC = getCRC(buffer, (byte)(buffer.Length - 1));
             if (receivedCRC == calculatedCRC)
                 return 0;
             // errorCode is set only on a mismatch. A passing check leaves any earlier code in
@@ -563,9 +559,7 @@ namespace astorino_lib
             Buffer.BlockCopy(arrayByte, 0, data, start.Length + indexBytes.Length, arrayByte.Length);
 
             // Calculate CRC, excluding the last byte where CRC will be placed
-            byte crc = (byte)getCRC(data, (byte)totalLength);
-            // Calculate the CRC
-            data[data.Length - 1] = crc; // Place the CRC at the end of the data array
+            data[data.Length - 1] = getCRC(data, (byte)totalLength); // Place the CRC at the end of the data array
             return sendData(data);
         }
         /// <summary>
@@ -708,7 +702,7 @@ namespace astorino_lib
             {
                 byte[] frame = { 0x01, 0x02, cmd, 0x00 };
                 // The checksum covers bytes 0 to 2. For command 0x24 it is 0x27.
-                frame[3] = (byte)getCRC(frame, 3);
+                frame[3] = getCRC(frame, 3);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -738,7 +732,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, cmd, 0x00 };
-                frame[3] = (byte)getCRC(frame, 3);
+                frame[3] = getCRC(frame, 3);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -769,7 +763,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, cmd, spd, acc, dec, 0x00 };
-                frame[6] = (byte)getCRC(frame, 6);
+                frame[6] = getCRC(frame, 6);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -796,7 +790,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, cmd, 0x00 };
-                frame[3] = (byte)getCRC(frame, 3);
+                frame[3] = getCRC(frame, 3);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -823,7 +817,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, cmd, spd, acc, dec, 0x00 };
-                frame[6] = (byte)getCRC(frame, 6);
+                frame[6] = getCRC(frame, 6);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -1212,7 +1206,7 @@ namespace astorino_lib
                     frame[5 + i * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + i * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[31] = (byte)getCRC(frame, 31);
+                frame[31] = getCRC(frame, 31);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -1291,7 +1285,7 @@ namespace astorino_lib
                     frame[5 + i * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + i * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[31] = (byte)getCRC(frame, 31);
+                frame[31] = getCRC(frame, 31);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -1366,7 +1360,7 @@ namespace astorino_lib
                     frame[5 + i * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + i * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[15] = (byte)getCRC(frame, 15);
+                frame[15] = getCRC(frame, 15);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -1409,7 +1403,7 @@ namespace astorino_lib
                     frame[5 + i * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + i * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[15] = (byte)getCRC(frame, 15);
+                frame[15] = getCRC(frame, 15);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -1450,7 +1444,7 @@ namespace astorino_lib
                 if (COM.IsOpen || Client.Connected)
                 {
                     byte[] frame = { 0x01, 0x02, 0x21, 0x00 };
-                    frame[3] = (byte)getCRC(frame, 3);
+                    frame[3] = getCRC(frame, 3);
                     if (sendData(frame))
                     {
                         if (IsBitSet(status[1], 1))  // Brakes are engaged eventually
@@ -1660,7 +1654,7 @@ namespace astorino_lib
                 if (state == -1)
                     state = 0;
                 byte[] values = new byte[] { 0x01, 0x02, 0x3A, (byte)output, (byte)(state), 0x00 };
-                values[5] = (byte)getCRC(values, 5);
+                values[5] = getCRC(values, 5);
                 if (sendData(values))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -1685,7 +1679,7 @@ namespace astorino_lib
                 if (state == -1)
                     state = 0;
                 byte[] values = new byte[] { 0x01, 0x02, 0x4C, (byte)sig, (byte)(state), 0x00 };
-                values[5] = (byte)getCRC(values, 5);
+                values[5] = getCRC(values, 5);
                 if (sendData(values))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2037,7 +2031,7 @@ namespace astorino_lib
         public retVal cpuTemp()
         {
             if (sendCommand(0x5B) == 0)
-                return new retVal((int)cpu_temp, 0);
+                return new retVal(cpu_temp, 0);
             return new retVal(errorCode);
         }
 
@@ -2086,7 +2080,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x3D, 0x00 }; // Initialize the frame with a placeholder for CRC
-                frame[3] = (byte)getCRC(frame, 3);  // Calculate the CRC
+                frame[3] = getCRC(frame, 3);  // Calculate the CRC
                 if (sendData(frame))   // Send the frame
                 {
                     while (true)
@@ -2094,7 +2088,7 @@ namespace astorino_lib
                         // The ACK frame 01 02 06 with checksum 0x09 tells the robot to send the
                         // next point.
                         frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
-                        frame[3] = (byte)getCRC(frame, 3);
+                        frame[3] = getCRC(frame, 3);
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
                         // A checksum failure or a timeout ends the stream and returns errorCode.
                         // Rows received so far stay in the cache.
@@ -2106,12 +2100,12 @@ namespace astorino_lib
                         if (result == 1)
                             return new TransformationPoints(transPoints, 0);
                         if (result == -1)
-                            return new TransformationPoints((byte)errorCode);
+                            return new TransformationPoints(errorCode);
                         sendData(frame);  // Send the frame again
                     }
-                    return new TransformationPoints((byte)errorCode);
+                    return new TransformationPoints(errorCode);
                 }
-                return new TransformationPoints((byte)errorCode);
+                return new TransformationPoints(errorCode);
             }
             return new TransformationPoints(0xFF);
         }
@@ -2121,11 +2115,11 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = new byte[] { 0x01, 0x02, 0x3E, 0x00 };
-                frame[3] = (byte)getCRC(frame, 3);
+                frame[3] = getCRC(frame, 3);
                 if (sendData(frame))
                 {
                     frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
-                    frame[3] = (byte)getCRC(frame, 3);
+                    frame[3] = getCRC(frame, 3);
                     while (true)
                     {
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2135,12 +2129,12 @@ namespace astorino_lib
                         if (result == 1)
                             return new JointPoints(jointPoints, 0);
                         if (result == -1)
-                            return new JointPoints((byte)errorCode);
+                            return new JointPoints(errorCode);
                         sendData(frame);
                     }
-                    return new JointPoints((byte)errorCode);
+                    return new JointPoints(errorCode);
                 }
-                return new JointPoints((byte)errorCode);
+                return new JointPoints(errorCode);
             }
             return new JointPoints(0xFF);
         }
@@ -2177,7 +2171,7 @@ namespace astorino_lib
             {
                 // The timeout is sent as one byte, so values above 255 wrap.
                 byte[] frame = { 0x01, 0x02, 0x6F, (byte)timeout, 0x00 };
-                frame[4] = (byte)getCRC(frame, 4);
+                frame[4] = getCRC(frame, 4);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2201,7 +2195,7 @@ namespace astorino_lib
             {
                 // Only the low byte of speed is sent, but the full int is cached in monitorSpeed.
                 byte[] frame = { 0x01, 0x02, 0x39, (byte)speed, 0x00 };
-                frame[4] = (byte)getCRC(frame, 4);
+                frame[4] = getCRC(frame, 4);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2241,10 +2235,10 @@ namespace astorino_lib
                     frame[5 + i * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + i * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[31] = (byte)getCRC(frame, 31);
+                frame[31] = getCRC(frame, 31);
                 if (sendData(frame))
                 {
-                    byte[] buffer = WaitForResponse(startBytes, _timeOut); ;
+                    byte[] buffer = WaitForResponse(startBytes, _timeOut);
                     error = ValidateResponse(buffer);
                     if (error == 0)
                     {
@@ -2297,7 +2291,7 @@ namespace astorino_lib
                     frame[1] = 0x02;
                     frame[2] = 0x3F;
                     frame[3] = (byte)(point);
-                    frame[4] = (byte)getCRC(frame, 4);
+                    frame[4] = getCRC(frame, 4);
                     if (sendData(frame))
                     {
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2335,7 +2329,7 @@ namespace astorino_lib
 
                     //Saves position in transformationPoints data table.
                     byte[] frame = new byte[]{0x01, 0x02, 0x41, (byte)point, 0x00};
-                    frame[4] = (byte)getCRC(frame, 4);
+                    frame[4] = getCRC(frame, 4);
                     if (sendData(frame))
                     {
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2409,11 +2403,11 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x46, 0x00 }; // Initialize the frame with a placeholder for CRC
-                frame[3] = (byte)getCRC(frame, 3);  // Calculate the CRC
+                frame[3] = getCRC(frame, 3);  // Calculate the CRC
                 if (sendData(frame))   // Send the frame
                 {
                     frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
-                    frame[3] = (byte)getCRC(frame, 3);
+                    frame[3] = getCRC(frame, 3);
                     while (true)
                     {
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2479,7 +2473,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] values = new byte[] { 0x01, 0x02, 0x49, (byte)number, (byte)type, 0x00 };
-                values[5] = (byte)getCRC(values, 5);
+                values[5] = getCRC(values, 5);
                 if (sendData(values))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2507,7 +2501,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x56, (byte)index, 0x00 };
-                frame[4] = (byte)getCRC(frame, 4);
+                frame[4] = getCRC(frame, 4);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2541,7 +2535,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x5F, (byte)index, 0x00 };
-                frame[4] = (byte)getCRC(frame, 4);
+                frame[4] = getCRC(frame, 4);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2574,7 +2568,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x60, (byte)index, 0x00 };
-                frame[4] = (byte)getCRC(frame, 4);
+                frame[4] = getCRC(frame, 4);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -2614,7 +2608,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x4F, pointType, pointIndex, spd, acc, dec, 0x00 };
-                frame[8] = (byte)getCRC(frame, 8);
+                frame[8] = getCRC(frame, 8);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2673,7 +2667,7 @@ namespace astorino_lib
                     frame[33] = 0x00;
                     frame[34] = 0x00;
                 }
-                frame[35] = (byte)getCRC(frame, 35);
+                frame[35] = getCRC(frame, 35);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2700,7 +2694,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x4D, pointType, pointIndex, spd, acc, dec, 0x00 };
-                frame[8] = (byte)getCRC(frame, 8);
+                frame[8] = getCRC(frame, 8);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2753,7 +2747,7 @@ namespace astorino_lib
                     frame[33] = 0x00;
                     frame[34] = 0x00;
                 }
-                frame[35] = (byte)getCRC(frame, 35);
+                frame[35] = getCRC(frame, 35);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2831,7 +2825,7 @@ namespace astorino_lib
                     frame[61] = 0x00;
                     frame[62] = 0x00;
                 }
-                frame[63] = (byte)getCRC(frame, 63); ;
+                frame[63] = getCRC(frame, 63);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2861,7 +2855,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = new byte[] { 0x01, 0x02, 0x65, pointType1, pointIndex1, pointIndex2, spd, acc, dec, 0x00 };
-                frame[9] = (byte)getCRC(frame, 9);
+                frame[9] = getCRC(frame, 9);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -2907,7 +2901,7 @@ namespace astorino_lib
                 frame[9] = (byte)((tmp >> 16) & 0xFF);
                 frame[10] = (byte)((tmp >> 8) & 0xFF);
                 frame[11] = (byte)(tmp & 0xFF);
-                frame[12] = (byte)getCRC(frame, 12);
+                frame[12] = getCRC(frame, 12);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _motionTimeOut);
@@ -2948,7 +2942,7 @@ namespace astorino_lib
                 frame[9] = (byte)((tmp >> 16) & 0xFF);
                 frame[10] = (byte)((tmp >> 8) & 0xFF);
                 frame[11] = (byte)(tmp & 0xFF);
-                frame[12] = (byte)getCRC(frame, 12);
+                frame[12] = getCRC(frame, 12);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _motionTimeOut);
@@ -3009,7 +3003,7 @@ namespace astorino_lib
                 frame[36] = (byte)((tmp >> 16) & 0xFF);
                 frame[37] = (byte)((tmp >> 8) & 0xFF);
                 frame[38] = (byte)(tmp & 0xFF);
-                frame[39] = (byte)getCRC(frame, 39);
+                frame[39] = getCRC(frame, 39);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3067,7 +3061,7 @@ namespace astorino_lib
                 frame[36] = (byte)((tmp >> 16) & 0xFF);
                 frame[37] = (byte)((tmp >> 8) & 0xFF);
                 frame[38] = (byte)(tmp & 0xFF);
-                frame[39] = (byte)getCRC(frame, 39);
+                frame[39] = getCRC(frame, 39);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3094,8 +3088,7 @@ namespace astorino_lib
         {
             // Shares _buffer with the synchronous calls. Do not start it while another command is
             // waiting for a reply.
-            byte error = await sendCommandMotionAsync(0x3B);
-            return error;
+            return await sendCommandMotionAsync(0x3B);
         }
 
         public async Task<byte> JMOVEAsync(byte pointType, byte pointIndex, byte spd, byte acc, byte dec)
@@ -3104,7 +3097,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x4F, pointType, pointIndex, spd, acc, dec, 0x00 };
-                frame[8] = (byte)getCRC(frame, 8);
+                frame[8] = getCRC(frame, 8);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3157,7 +3150,7 @@ namespace astorino_lib
                     frame[33] = 0x00;
                     frame[34] = 0x00;
                 }
-                frame[35] = (byte)getCRC(frame, 35);
+                frame[35] = getCRC(frame, 35);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3211,7 +3204,7 @@ namespace astorino_lib
                     frame[33] = 0x00;
                     frame[34] = 0x00;
                 }
-                frame[35] = (byte)getCRC(frame, 35);
+                frame[35] = getCRC(frame, 35);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3239,7 +3232,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = { 0x01, 0x02, 0x4D, pointType, pointIndex, spd, acc, dec, 0x00 };
-                frame[8] = (byte)getCRC(frame, 8);
+                frame[8] = getCRC(frame, 8);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3314,7 +3307,7 @@ namespace astorino_lib
                     frame[61] = 0x00;
                     frame[62] = 0x00;
                 }
-                frame[63] = (byte)getCRC(frame, 63); ;
+                frame[63] = getCRC(frame, 63);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3341,7 +3334,7 @@ namespace astorino_lib
             if (COM.IsOpen || Client.Connected)
             {
                 byte[] frame = new byte[] { 0x01, 0x02, 0x65, pointType1, pointIndex1, pointIndex2, spd, acc, dec, 0x00 };
-                frame[9] = (byte)getCRC(frame, 9);
+                frame[9] = getCRC(frame, 9);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3383,7 +3376,7 @@ namespace astorino_lib
                 frame[9] = (byte)((tmp >> 16) & 0xFF);
                 frame[10] = (byte)((tmp >> 8) & 0xFF);
                 frame[11] = (byte)(tmp & 0xFF);
-                frame[12] = (byte)getCRC(frame, 12);
+                frame[12] = getCRC(frame, 12);
                 if (sendData(frame))
                 {
                     byte[] buffer = await WaitForResponseAsync(startBytes, _motionTimeOut);
@@ -3423,7 +3416,7 @@ namespace astorino_lib
                 frame[9] = (byte)((tmp >> 16) & 0xFF);
                 frame[10] = (byte)((tmp >> 8) & 0xFF);
                 frame[11] = (byte)(tmp & 0xFF);
-                frame[12] = (byte)getCRC(frame, 12);
+                frame[12] = getCRC(frame, 12);
                 if (sendData(frame))
                 {
                     byte[] buffer = await WaitForResponseAsync(startBytes, _motionTimeOut);
@@ -3480,7 +3473,7 @@ namespace astorino_lib
                 frame[36] = (byte)((tmp >> 16) & 0xFF);
                 frame[37] = (byte)((tmp >> 8) & 0xFF);
                 frame[38] = (byte)(tmp & 0xFF);
-                frame[39] = (byte)getCRC(frame, 39);
+                frame[39] = getCRC(frame, 39);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3538,7 +3531,7 @@ namespace astorino_lib
                 frame[36] = (byte)((tmp >> 16) & 0xFF);
                 frame[37] = (byte)((tmp >> 8) & 0xFF);
                 frame[38] = (byte)(tmp & 0xFF);
-                frame[39] = (byte)getCRC(frame, 39);
+                frame[39] = getCRC(frame, 39);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3594,7 +3587,7 @@ namespace astorino_lib
                     frame[5 + index * 4] = (byte)((tmp >> 8) & 0xFF);
                     frame[6 + index * 4] = (byte)(tmp & 0xFF);
                 }
-                frame[28] = (byte)getCRC(frame, 28);
+                frame[28] = getCRC(frame, 28);
                 if (sendData(frame))
                 {
                     byte[] buffer = WaitForResponse(startBytes, _timeOut);
@@ -3652,7 +3645,7 @@ namespace astorino_lib
                     frame[31] = 0x00;
                     frame[32] = 0x00;
                 }
-                frame[33] = (byte)getCRC(frame, 33);
+                frame[33] = getCRC(frame, 33);
                 int result = 0;
                 if (sendData(frame))
                 {
@@ -3710,7 +3703,7 @@ namespace astorino_lib
                     frame[32] = 0x00;
                 }
 
-                frame[33] = (byte)getCRC(frame, 33);
+                frame[33] = getCRC(frame, 33);
                 int result = 0;
 
                 if (sendData(frame))
