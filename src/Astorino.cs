@@ -624,7 +624,7 @@ namespace astorino_lib
             }
 
             // If we have waited for the timeout and nothing arrived, we return the buffer containing the timeout error code.
-            response = new byte[] { 0x01, 0x02, 0xCC, 0x20, 0xEF };
+            response = new byte[] { 0x01, 0x02, NACK, 0x20, 0xEF };
             return response;
         }
         /// <summary>
@@ -687,7 +687,7 @@ namespace astorino_lib
                 await Task.Delay(1);
             }
             // If we have waited for the timeout and nothing arrived, we return the buffer containing the timeout error code.
-            response = new byte[] { 0x01, 0x02, 0xCC, 0x20, 0xEF };
+            response = new byte[] { 0x01, 0x02, NACK, 0x20, 0xEF };
             return response;
         }
         /// <summary>
@@ -2087,7 +2087,7 @@ namespace astorino_lib
                     {
                         // The ACK frame 01 02 06 with checksum 0x09 tells the robot to send the
                         // next point.
-                        frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
+                        frame = new byte[] { 0x01, 0x02, ACK, 0x00 };
                         frame[3] = getCRC(frame, 3);
                         byte[] buffer = WaitForResponse(startBytes, _timeOut);
                         // A checksum failure or a timeout ends the stream and returns errorCode.
@@ -2118,7 +2118,7 @@ namespace astorino_lib
                 frame[3] = getCRC(frame, 3);
                 if (sendData(frame))
                 {
-                    frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
+                    frame = new byte[] { 0x01, 0x02, ACK, 0x00 };
                     frame[3] = getCRC(frame, 3);
                     while (true)
                     {
@@ -2406,7 +2406,7 @@ namespace astorino_lib
                 frame[3] = getCRC(frame, 3);  // Calculate the CRC
                 if (sendData(frame))   // Send the frame
                 {
-                    frame = new byte[] { 0x01, 0x02, 0x06, 0x00 };
+                    frame = new byte[] { 0x01, 0x02, ACK, 0x00 };
                     frame[3] = getCRC(frame, 3);
                     while (true)
                     {
